@@ -17,6 +17,11 @@ namespace TelroLia
         /// </summary>
         public static string TAG = "TelroLia.";
 
+        /// <summary>
+        /// Log file prefix: logs are named PageName_yyyyMMdd.log.
+        /// </summary>
+        public static string PageName = "MuseTreeInstaller";
+
         public static readonly String LocalDataPath = Environment.GetFolderPath(
             Environment.SpecialFolder.LocalApplicationData
         );

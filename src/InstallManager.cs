@@ -1,4 +1,5 @@
 using TelroLia.Managers;
+using TelroLia.Manager.StoreAPI.DownloadInstallManager;
 using Microsoft.Win32;
 using System;
 using System.Diagnostics;

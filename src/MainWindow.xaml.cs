@@ -1,4 +1,3 @@
-using BriveriaBusinessIntelligenceCollection.Collection.BusinessObject;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -16,10 +15,8 @@ using Newtonsoft.Json;
 using System.Windows.Documents;
 using System.Diagnostics;
 using System.Threading;
-using BusinessIntelligenceCollection.Collection.Entity;
 using System.Windows.Threading;
 using TelroLia.Utils;
-using BriveriaBusinessIntelligenceCollection.Collection;
 using TelroLia.Manager.StoreAPI.DownloadInstallManager;
 using System.IO;
 using System.Runtime.InteropServices.ComTypes;
@@ -367,10 +364,10 @@ namespace TelroLia
                     });
 
                     BIManager.BISendEventNoWaitCombo((BI_SUBJECTS)64006,
-                        strResult: strJsonData,
-                        behavior: BI_BEHAVIOR.InfoLog,
+                        category: strJsonData,
+                        action: BI_BEHAVIOR.InfoLog,
                         page: (BI_PAGES)6400600,
-                        sceneID: 1,
+                        count: 1,
                         20);
                 });
             }
@@ -396,10 +393,10 @@ namespace TelroLia
                     });
 
                     BIManager.BISendEventNoWaitCombo((BI_SUBJECTS)64006,
-                        strResult: strJsonData,
-                        behavior: BI_BEHAVIOR.InfoLog,
+                        category: strJsonData,
+                        action: BI_BEHAVIOR.InfoLog,
                         page: (BI_PAGES)6400601,
-                        sceneID: 1,
+                        count: 1,
                         21);
                 });
             }

@@ -21,7 +21,7 @@ namespace TelroLia.Manager
 
         public LanguageManager() { }
 
-        public String GetString(String key)
+        public String GetString(String langKey)
         {
             try
             {
@@ -32,10 +32,10 @@ namespace TelroLia.Manager
                     LogManager.Log(TAG, "Language not set. Call SetLanguage first.");
                     return string.Empty;
                 }
-                if (_currentDictionary.Contains(key))
+                if (_currentDictionary.Contains(langKey))
                 {
                     // A key whose resource is not a string yields null here, not an empty string.
-                    return _currentDictionary[key] as string;
+                    return _currentDictionary[langKey] as string;
                 }
             }
             catch (Exception e)
@@ -44,7 +44,7 @@ namespace TelroLia.Manager
             }
             // Reached both for a missing key and after an exception in the lookup, so an exception
             // is logged twice: once with its details, once as a missing key.
-            LogManager.Log(TAG, "The key '" + key + "' was not found in the current resource dictionary.");
+            LogManager.Log(TAG, "The key '" + langKey + "' was not found in the current resource dictionary.");
             return string.Empty;
         }
 

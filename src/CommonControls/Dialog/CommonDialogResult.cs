@@ -1,0 +1,9 @@
+namespace TelroLia.CommonControls.Dialog
+{
+    public enum CommonDialogResult
+    {
+        Yes,
+        No,
+        Close
+    }
+}

@@ -1,0 +1,9 @@
+namespace TelroLia.Manager.StoreAPI.DownloadInstallManager
+{
+    public enum StoreInstallResult
+    {
+        Completed,
+        Canceled,
+        Failed
+    }
+}
