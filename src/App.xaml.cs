@@ -52,21 +52,21 @@ namespace TelroLia
                     {
                         switch (langCode)
                         {
-                            case "ch-de":
+                            case "ch" when tmpLangCode == "de":
                                 langCode = "de";
                                 break;
 
-                            case "be-fr":
-                            case "ca-fr":
-                            case "ch-fr":
+                            case "be" when tmpLangCode == "fr":
+                            case "ca" when tmpLangCode == "fr":
+                            case "ch" when tmpLangCode == "fr":
                                 langCode = "fr";
                                 break;
 
-                            case "ch-it":
+                            case "ch" when tmpLangCode == "it":
                                 langCode = "it";
                                 break;
 
-                            case "be-nl":
+                            case "be" when tmpLangCode == "nl":
                                 langCode = "nl";
                                 break;
 

@@ -36,7 +36,7 @@ namespace TelroLia
         /// before anything else that could throw.
         /// </summary>
         public static MainWindow AppWindow;
-        public static readonly string TAG = GlobalVariable.TAG + nameof(InstallManager);
+        public static readonly string TAG = GlobalVariable.TAG + nameof(MainWindow);
         InstallManager _installManager;
         private CheckStatus _checkStatus;
         /// <summary>
@@ -87,6 +87,7 @@ namespace TelroLia
                 // The theme value comes from the registry light-theme check: 255 when light, 127
                 // otherwise.
                 GlobalVariable.DisplayTheme = UtilFunctions.IsRegLightTheme() ? 255 : 127;
+                Microsoft.Win32.SystemEvents.UserPreferenceChanged += SystemEvents_UserPreferenceChanged;
 
                 // The native architecture is read once here. GetIsHWCompetible branches on it
                 // (Arm64 versus everything else).
@@ -146,6 +147,27 @@ namespace TelroLia
             try
             {
                 UtilFunctions.ThemeChangeUtil(this);
+            }
+            catch (Exception ex)
+            {
+                LogManager.Log(TAG, "-- Exception --, Message : " + ex.Message + ", StackTrace : " + ex.StackTrace);
+            }
+        }
+
+        /// <summary>
+        /// Follows Windows' light/dark setting: when it has changed, ThemeChange is raised on the UI
+        /// thread so every open window takes it.
+        /// </summary>
+        private void SystemEvents_UserPreferenceChanged(object sender, Microsoft.Win32.UserPreferenceChangedEventArgs e)
+        {
+            try
+            {
+                int displayTheme = UtilFunctions.IsRegLightTheme() ? DisplayTheme.Light : DisplayTheme.Dark;
+                if (displayTheme != GlobalVariable.DisplayTheme)
+                {
+                    GlobalVariable.DisplayTheme = displayTheme;
+                    Dispatcher.BeginInvoke(new Action(() => GlobalVariable.ThemeChange?.Invoke(this, EventArgs.Empty)));
+                }
             }
             catch (Exception ex)
             {
@@ -596,7 +618,7 @@ namespace TelroLia
                     {
                         string url = $"https://www.vendor.example/software-solutions/musetree/";
                         LogManager.Log(TAG, "Open url: " + url);
-                        Process.Start(url);
+                        Process.Start(new ProcessStartInfo(url) { UseShellExecute = true });
                     };
                     // Translations mark the link spot differently. Each of these four markers,
                     // including the full-width parentheses, is replaced with the same website

@@ -239,7 +239,7 @@ namespace TelroLia.Pages
                     hyperlinkAddress = $"https://www.vendor.example/{GlobalVariable.CurrentLanguageCode}/Terms_of_Use_Notice_Privacy_Policy/Privacy_Policy/";
                 }
                 LogManager.Log(TAG, "PP url: " + hyperlinkAddress);
-                System.Diagnostics.Process.Start(hyperlinkAddress);
+                System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo(hyperlinkAddress) { UseShellExecute = true });
             }
             catch (Exception ex)
             {
@@ -266,7 +266,7 @@ namespace TelroLia.Pages
                 hyperlinkAddress = $"https://www.vendor.example/{GlobalVariable.CurrentLanguageCode}/Terms_of_Use_Notice_Privacy_Policy/Privacy_Policy/";
             }
             LogManager.Log(TAG, "PP url: " + hyperlinkAddress);
-            System.Diagnostics.Process.Start(hyperlinkAddress);
+            System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo(hyperlinkAddress) { UseShellExecute = true });
         }
 
         private void OnClickConfirmBtn(object sender, EventArgs e)

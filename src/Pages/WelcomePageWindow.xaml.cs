@@ -145,7 +145,7 @@ namespace TelroLia.Pages
                     hyperlinkAddress = $"https://www.vendor.example/{GlobalVariable.CurrentLanguageCode}/Terms_of_Use_Notice_Privacy_Policy/Privacy_Policy/";
                 }
                 LogManager.Log(TAG, "PP url: " + hyperlinkAddress);
-                Process.Start(hyperlinkAddress);
+                Process.Start(new ProcessStartInfo(hyperlinkAddress) { UseShellExecute = true });
             }
             catch(Exception ex)
             {
