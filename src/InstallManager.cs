@@ -213,10 +213,9 @@ namespace TelroLia
 
                 OnInstallationStatusChanged(new InstallationStatusEventArgs(LanguageMgr.GetString("Lan0013_Installing"), 0));
 
-                // Polls the item once per second until it reports Completed or Canceled. The loop
-                // ends on no other state.
+                // Polls the item once per second until it reports Completed, Canceled or Error.
                 var status = _installItem.GetCurrentStatus();
-                while (status.InstallState != AppInstallState.Completed && status.InstallState != AppInstallState.Canceled)
+                while (status.InstallState != AppInstallState.Completed && status.InstallState != AppInstallState.Canceled && status.InstallState != AppInstallState.Error)
                 {
                     Thread.Sleep(1000);
                     status = _installItem.GetCurrentStatus();
@@ -231,6 +230,10 @@ namespace TelroLia
                     Log(TAG, $"Status: {status.InstallState}", nameof(DownloadStoreVersionAsync));
                     OnInstallationStatusChanged(new InstallationStatusEventArgs(LanguageMgr.GetString("Lan0001_Cancel"), 0));
                     return StoreInstallResult.Canceled;
+                }
+                else if (status.InstallState == AppInstallState.Error)
+                {
+                    return StoreInstallResult.Failed;
                 }
 
                 // Reached only after the Completed branch has raised its 100 percent event.

@@ -814,6 +814,7 @@ namespace TelroLia
                 {
                     DescriptionTextBlock.Text = GlobalVariable.LanguageMgr.GetString(langKey: "Lan0015_MuseTreeExists");
                     LogManager.Log(TAG, "Application is already installed.");
+                    CurCheckStatus = CheckStatus.MuseTreeExists;
                 }
                 else
                 {
@@ -850,9 +851,11 @@ namespace TelroLia
                                         }
                                     case StoreInstallResult.Failed:
                                         {
-                                            DescriptionTextBlock.Text = GlobalVariable.LanguageMgr.GetString(langKey: "Lan0014_NetworkError");
                                             LogManager.Log(TAG, "Failed to install application installation.");
+                                            // The status is set first, since CheckStatusChanged
+                                            // rewrites the text to the starting-download one.
                                             CurCheckStatus = CheckStatus.UserAgreeInstall;
+                                            DescriptionTextBlock.Text = GlobalVariable.LanguageMgr.GetString(langKey: "Lan0014_NetworkError");
                                             break;
                                         }
                                 }

@@ -106,13 +106,18 @@ namespace TelroLia.Element
                 if (Track.FindName("thumb") != null && Track.IsMouseOver && Track.FindName("thumb") != null)
                 {
                     Track.BeginStoryboard(Storyboard);
-                    this._timer.Tick += delegate (object s, EventArgs e2)
+                    // The previous handler is replaced, and the timer stops once the leave
+                    // storyboard has played.
+                    this._timer.Tick -= this._timerTick;
+                    this._timerTick = delegate (object s, EventArgs e2)
                     {
                         if (!Track.IsMouseOver && Track.FindName("thumb") != null)
                         {
                             Track.BeginStoryboard(StoryboardLeave);
+                            this._timer.Stop();
                         }
                     };
+                    this._timer.Tick += this._timerTick;
                     this._timer.Interval = TimeSpan.FromMilliseconds(num);
                     // Stop then Start restarts the interval, so the 3000 ms countdown runs from
                     // the latest scroll change.
@@ -238,10 +243,12 @@ namespace TelroLia.Element
             };
             doubleAnimation.EasingFunction = new CubicEase() { EasingMode = EasingMode.EaseOut };
             // Stop releases the animated value on completion. The Completed handler writes the
-            // final offset as a local value so the position does not fall back.
+            // final offset as a local value so the position does not fall back; an animation that
+            // a later notch has retargeted leaves that to the later one.
             doubleAnimation.FillBehavior = FillBehavior.Stop;
             doubleAnimation.Completed += delegate (object s, EventArgs e1)
             {
+                if (offset != _totalVerticalOffset) return;
                 CurrentVerticalOffset = offset;
                 _isRunning = false;
             };
@@ -266,6 +273,7 @@ namespace TelroLia.Element
             doubleAnimation.FillBehavior = FillBehavior.Stop;
             doubleAnimation.Completed += delegate (object s, EventArgs e1)
             {
+                if (offset != _totalHorizontalOffset) return;
                 CurrentHorizontalOffset = offset;
                 _isRunning = false;
             };
@@ -358,6 +366,7 @@ namespace TelroLia.Element
         #endregion
 
         private DispatcherTimer _timer = new DispatcherTimer();
+        private EventHandler _timerTick;
 
         /// <summary>
         /// Wheel Delta is divided by this. With 1, one notch (Delta 120) moves 120 units; with 2 it

@@ -46,16 +46,17 @@ namespace TelroLia.Managers {
             }
 
             await ApiCacheSemaphore.WaitAsync();
-            // Only the creation of the dictionary entry is under the shared semaphore; the call
-            // itself runs under the entry's own lock, so different cache names do not wait for
-            // each other.
+            // Only the lookup and creation of the dictionary entry are under the shared semaphore;
+            // the call itself runs under the entry's own lock, so different cache names do not
+            // wait for each other.
             if (!ApiCacheItems.ContainsKey(cacheName)) {
                 ApiCacheItems[cacheName] = new ApiCacheItem(cacheName, cacheName);
             }
+            ApiCacheItem cacheItem = ApiCacheItems[cacheName];
             ApiCacheSemaphore.Release();
 
             try {
-                return await ApiCacheItems[cacheName].GetApiJObjectResultCached(api, maxCallPerDay, force);
+                return await cacheItem.GetApiJObjectResultCached(api, maxCallPerDay, force);
             }
             catch (Exception ex) {
                 LogManager.Log(TAG, $"GetApiJObjectCache Get CacheName is {cacheName} has Exception, Message is {ex.Message}, Stack is {ex.StackTrace}");

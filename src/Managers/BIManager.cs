@@ -503,7 +503,7 @@ namespace TelroLia.Managers
 
                 osVersion = helper.GetWinVersion(); // OS version
 
-                var currentUiCulture = System.Threading.Thread.CurrentThread.CurrentCulture;
+                var currentUiCulture = System.Threading.Thread.CurrentThread.CurrentUICulture;
                 string uiLanguage = currentUiCulture.TwoLetterISOLanguageName;
                 // Chinese keeps the full culture name so the script and region are not lost. For
                 // example, "en-US" gives "en" while "zh-TW" stays "zh-TW".

@@ -8,10 +8,10 @@ namespace TelroLia.Managers {
     class LogManager {
         static string TAG = $"{GlobalVariable.TAG}{nameof(LogManager)}";
         /// <summary>
-        /// Starts signalled; each Log call waits for it and sets it again in finally, so an
-        /// exception never leaves it blocked.
+        /// Each Log call enters it and exits it in finally, so an exception never leaves it held.
+        /// Monitor is re-entrant, so DeleteTimeoutLogFile may log from inside Log.
         /// </summary>
-        private static readonly ManualResetEvent ResetEventLog = new ManualResetEvent(true);
+        private static readonly object LogLock = new object();
         private static readonly string LogFolderPath = $"{GlobalVariable.LogFolderPath}\\Log";
         static string LogFileName = string.Empty;
 
@@ -19,7 +19,7 @@ namespace TelroLia.Managers {
     [CallerMemberName] string memberName = "",
     [CallerLineNumber] int sourceLineNumber = 0) {
             try {
-                ResetEventLog.WaitOne();
+                Monitor.Enter(LogLock);
                 // Rechecked on each call so that logging after midnight switches to the new day's
                 // file.
                 LogFileName = GetLogName();
@@ -47,7 +47,7 @@ namespace TelroLia.Managers {
                 System.Console.WriteLine(ex.Message);
             }
             finally {
-                ResetEventLog.Set();
+                Monitor.Exit(LogLock);
             }
         }
 
@@ -76,8 +76,8 @@ namespace TelroLia.Managers {
                 }
             }
             catch (Exception e) {
-                // Log is called from inside the outer Log; ResetEventLog is a ManualResetEvent,
-                // not a counting lock, so WaitOne still passes when it is signalled.
+                // Log is called from inside the outer Log on the same thread, which already holds
+                // LogLock, so Monitor.Enter passes again.
                 LogManager.Log(TAG, $"[DeleteTimeoutLogFile][Exception], HResult : 0x{e.HResult:X8}, Message : {e.Message}");
                 LogManager.Log(TAG, $"[DeleteTimeoutLogFile][Exception], StackTrace : {e.StackTrace}");
             }
