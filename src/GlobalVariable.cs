@@ -45,7 +45,7 @@ namespace TelroLia
             LocalAppDataPath + DataSubFolder + DashIniName
         );
 
-        public static int DisplayTheme = 127;
+        public static int DisplayTheme = Utils.DisplayTheme.Dark;
 
         public static List<string> LanguageSupport = new List<string>();
 

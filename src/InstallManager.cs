@@ -255,9 +255,8 @@ namespace TelroLia
             {
                 Log(TAG, $"Do {nameof(LaunchApp)}");
                 // Starts the app through its AppsFolder entry, which is the package family name,
-                // then "!", then the application id. The family part must match
-                // _packageFamilyName.
-                Process.Start("explorer.exe", "shell:AppsFolder\\B9ECED6F.MuseTree_qmba6cd70vzyy!BriveriaMuse");
+                // then "!", then the application id.
+                Process.Start("explorer.exe", $"shell:AppsFolder\\{_packageFamilyName}!BriveriaMuse");
             }
             catch (Exception e)
             {
@@ -407,7 +406,7 @@ namespace TelroLia
                     GetPackagesByPackageFamily(packageFamilyName, ref count,
                         packageFullNameArray, ref bufferLength, packageFullNames);
 
-                    UInt32 flags = 0;
+                    UInt32 flags = PACKAGE_INFORMATION_BASIC;
                     var packageFullName = packageFullNameArray[0];
                     UInt32 bufferLength2 = 0;
                     IntPtr ptr = IntPtr.Zero;

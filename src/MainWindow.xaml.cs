@@ -84,9 +84,8 @@ namespace TelroLia
                     LogManager.Log(TAG, "Directory Exist: " + GlobalVariable.LocalDataPath);
                 }
 
-                // The theme value comes from the registry light-theme check: 255 when light, 127
-                // otherwise.
-                GlobalVariable.DisplayTheme = UtilFunctions.IsRegLightTheme() ? 255 : 127;
+                // The theme follows the registry light-theme check.
+                GlobalVariable.DisplayTheme = UtilFunctions.IsRegLightTheme() ? DisplayTheme.Light : DisplayTheme.Dark;
                 Microsoft.Win32.SystemEvents.UserPreferenceChanged += SystemEvents_UserPreferenceChanged;
 
                 // The native architecture is read once here. GetIsHWCompetible branches on it
@@ -368,7 +367,8 @@ namespace TelroLia
 
         /// <summary>
         /// BI is sent on a worker task so the UI thread is not held up. installer_check is
-        /// "success" or "fail". reason is the enum's integer, except that None is reported as "7".
+        /// "success" or "fail". reason is the enum's integer, except that None is reported as
+        /// Others_Error.
         /// </summary>
         private void WriteHardwareStatusBI(HardwareStatus hardwareSatus, string strDescription)
         {
@@ -377,7 +377,7 @@ namespace TelroLia
                 Task.Run(() =>
                 {
                     string installerCheckResult = hardwareSatus == HardwareStatus.Success ? "success" : "fail";
-                    string reasonValue = hardwareSatus == HardwareStatus.None ? "7" : ((int)hardwareSatus).ToString();
+                    string reasonValue = hardwareSatus == HardwareStatus.None ? ((int)HardwareStatus.Others_Error).ToString() : ((int)hardwareSatus).ToString();
                     string strJsonData = JsonConvert.SerializeObject(new Dictionary<string, string>()
                     {
                         {"installer_check", installerCheckResult},
