@@ -134,8 +134,6 @@ namespace TelroLia
             {
                 uint count = 0;
                 uint bufferLength = 0;
-                IntPtr buffer = IntPtr.Zero;
-                IntPtr packageFullNames = IntPtr.Zero;
 
                 // Only the count from this sizing call is used and the return code is ignored. Any
                 // count above zero is taken as at least one installed package of the family.
@@ -483,7 +481,7 @@ namespace TelroLia
                  * but it has not sent or received any traffic over IPv4. 
                  * There are no Internet capabilities. 
                  */
-                if ((int)NETWORKLIST.NLM_CONNECTIVITY.NLM_CONNECTIVITY_IPV4_NOTRAFFIC == ((int)flags & (int)NETWORKLIST.NLM_CONNECTIVITY.NLM_CONNECTIVITY_IPV4_NOTRAFFIC))
+                if (flags.HasFlag(NETWORKLIST.NLM_CONNECTIVITY.NLM_CONNECTIVITY_IPV4_NOTRAFFIC))
                 {
                     isConnected = true;
                     LogManager.Log(TAG, string.Format(" 0x{0:X2} (NLM_CONNECTIVITY_IPV4_NOTRAFFIC)", (int)NETWORKLIST.NLM_CONNECTIVITY.NLM_CONNECTIVITY_IPV4_NOTRAFFIC), nameof(IsConnectedToInternet));
@@ -494,7 +492,7 @@ namespace TelroLia
                  * but it has not sent or received any traffic over IPv6. 
                  * There are no Internet capabilities. 
                  */
-                if ((int)NETWORKLIST.NLM_CONNECTIVITY.NLM_CONNECTIVITY_IPV6_NOTRAFFIC == ((int)flags & (int)NETWORKLIST.NLM_CONNECTIVITY.NLM_CONNECTIVITY_IPV6_NOTRAFFIC))
+                if (flags.HasFlag(NETWORKLIST.NLM_CONNECTIVITY.NLM_CONNECTIVITY_IPV6_NOTRAFFIC))
                 {
                     isConnected = true;
                     LogManager.Log(TAG, string.Format(" 0x{0:X2} (NLM_CONNECTIVITY_IPV6_NOTRAFFIC)", (int)NETWORKLIST.NLM_CONNECTIVITY.NLM_CONNECTIVITY_IPV6_NOTRAFFIC), nameof(IsConnectedToInternet));
@@ -506,7 +504,7 @@ namespace TelroLia
                  * or an endpoint on the subnet. 
                  * Otherwise, the NLM_CONNECTIVITY_IPV4_LOCALNETWORK flag is used. 
                  */
-                if ((int)NETWORKLIST.NLM_CONNECTIVITY.NLM_CONNECTIVITY_IPV4_SUBNET == ((int)flags & (int)NETWORKLIST.NLM_CONNECTIVITY.NLM_CONNECTIVITY_IPV4_SUBNET))
+                if (flags.HasFlag(NETWORKLIST.NLM_CONNECTIVITY.NLM_CONNECTIVITY_IPV4_SUBNET))
                 {
                     isConnected = true;
                     LogManager.Log(TAG, string.Format(" 0x{0:X2} (NLM_CONNECTIVITY_IPV4_SUBNET)", (int)NETWORKLIST.NLM_CONNECTIVITY.NLM_CONNECTIVITY_IPV4_SUBNET), nameof(IsConnectedToInternet));
@@ -519,7 +517,7 @@ namespace TelroLia
                  * on the subnet was detected using current prefixes. 
                  * Otherwise, the NLM_CONNECTIVITY_IPV4_SUBNET flag is used. 
                  */
-                if ((int)NETWORKLIST.NLM_CONNECTIVITY.NLM_CONNECTIVITY_IPV4_LOCALNETWORK == ((int)flags & (int)NETWORKLIST.NLM_CONNECTIVITY.NLM_CONNECTIVITY_IPV4_LOCALNETWORK))
+                if (flags.HasFlag(NETWORKLIST.NLM_CONNECTIVITY.NLM_CONNECTIVITY_IPV4_LOCALNETWORK))
                 {
                     isConnected = true;
                     LogManager.Log(TAG, string.Format(" 0x{0:X2} (NLM_CONNECTIVITY_IPV4_LOCALNETWORK)", (int)NETWORKLIST.NLM_CONNECTIVITY.NLM_CONNECTIVITY_IPV4_LOCALNETWORK), nameof(IsConnectedToInternet));
@@ -532,7 +530,7 @@ namespace TelroLia
                  * a site identified as an endpoint on the public Internet 
                  * by a network administrator, or by a Network Location Server instance. 
                  */
-                if ((int)NETWORKLIST.NLM_CONNECTIVITY.NLM_CONNECTIVITY_IPV4_INTERNET == ((int)flags & (int)NETWORKLIST.NLM_CONNECTIVITY.NLM_CONNECTIVITY_IPV4_INTERNET))
+                if (flags.HasFlag(NETWORKLIST.NLM_CONNECTIVITY.NLM_CONNECTIVITY_IPV4_INTERNET))
                 {
                     isConnected = true;
                     LogManager.Log(TAG, string.Format(" 0x{0:X2} (NLM_CONNECTIVITY_IPV4_INTERNET)", (int)NETWORKLIST.NLM_CONNECTIVITY.NLM_CONNECTIVITY_IPV4_INTERNET), nameof(IsConnectedToInternet));
@@ -544,7 +542,7 @@ namespace TelroLia
                  * or an endpoint on the subnet. 
                  * Otherwise, the NLM_CONNECTIVITY_IPV6_LOCALNETWORK flag is used. 
                  */
-                if ((int)NETWORKLIST.NLM_CONNECTIVITY.NLM_CONNECTIVITY_IPV6_SUBNET == ((int)flags & (int)NETWORKLIST.NLM_CONNECTIVITY.NLM_CONNECTIVITY_IPV6_SUBNET))
+                if (flags.HasFlag(NETWORKLIST.NLM_CONNECTIVITY.NLM_CONNECTIVITY_IPV6_SUBNET))
                 {
                     isConnected = true;
                     LogManager.Log(TAG, string.Format(" 0x{0:X2} (NLM_CONNECTIVITY_IPV6_SUBNET)", (int)NETWORKLIST.NLM_CONNECTIVITY.NLM_CONNECTIVITY_IPV6_SUBNET), nameof(IsConnectedToInternet));
@@ -557,7 +555,7 @@ namespace TelroLia
                  * on the subnet was detected using current prefixes. 
                  * Otherwise, the NLM_CONNECTIVITY_IPV6_SUBNET flag is used. 
                  */
-                if ((int)NETWORKLIST.NLM_CONNECTIVITY.NLM_CONNECTIVITY_IPV6_LOCALNETWORK == ((int)flags & (int)NETWORKLIST.NLM_CONNECTIVITY.NLM_CONNECTIVITY_IPV6_LOCALNETWORK))
+                if (flags.HasFlag(NETWORKLIST.NLM_CONNECTIVITY.NLM_CONNECTIVITY_IPV6_LOCALNETWORK))
                 {
                     isConnected = true;
                     LogManager.Log(TAG, string.Format(" 0x{0:X2} (NLM_CONNECTIVITY_IPV6_LOCALNETWORK)", (int)NETWORKLIST.NLM_CONNECTIVITY.NLM_CONNECTIVITY_IPV6_LOCALNETWORK), nameof(IsConnectedToInternet));
@@ -570,7 +568,7 @@ namespace TelroLia
                  * a site identified as an endpoint on the public Internet 
                  * by a network administrator, or by a Network Location Server instance. 
                  */
-                if ((int)NETWORKLIST.NLM_CONNECTIVITY.NLM_CONNECTIVITY_IPV6_INTERNET == ((int)flags & (int)NETWORKLIST.NLM_CONNECTIVITY.NLM_CONNECTIVITY_IPV6_INTERNET))
+                if (flags.HasFlag(NETWORKLIST.NLM_CONNECTIVITY.NLM_CONNECTIVITY_IPV6_INTERNET))
                 {
                     isConnected = true;
                     LogManager.Log(TAG, string.Format(" 0x{0:X2} (NLM_CONNECTIVITY_IPV6_INTERNET)", (int)NETWORKLIST.NLM_CONNECTIVITY.NLM_CONNECTIVITY_IPV6_INTERNET), nameof(IsConnectedToInternet));

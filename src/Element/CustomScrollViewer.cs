@@ -49,7 +49,7 @@ namespace TelroLia.Element
             {
                 // Both offsets are restored together, and only when at least one of them is
                 // non-zero. Failures are swallowed so a template swap never throws from here.
-                if (_verticalOffset != 0f || _horizontalOffset != 0f)
+                if (_verticalOffset != 0 || _horizontalOffset != 0)
                 {
                     this.ScrollToVerticalOffset(_verticalOffset);
                     this.ScrollToHorizontalOffset(_horizontalOffset);
@@ -80,8 +80,8 @@ namespace TelroLia.Element
             try
             {
                 // When both axes change at once, only the vertical scrollbar is animated.
-                bool flag = e.VerticalChange != 0f;
-                if (!flag && e.HorizontalChange == 0f)
+                bool flag = e.VerticalChange != 0;
+                if (!flag && e.HorizontalChange == 0)
                 {
                     return;
                 }
@@ -103,7 +103,7 @@ namespace TelroLia.Element
                 Storyboard StoryboardLeave = template.Resources[key2] as Storyboard;
                 // The mouse-down storyboard plays only while the pointer is over the track. The
                 // timer later plays the leave storyboard once the pointer has left.
-                if (Track.FindName("thumb") != null && Track.IsMouseOver && Track.FindName("thumb") != null)
+                if (Track.FindName("thumb") != null && Track.IsMouseOver)
                 {
                     Track.BeginStoryboard(Storyboard);
                     // The previous handler is replaced, and the timer stops once the leave
@@ -125,9 +125,9 @@ namespace TelroLia.Element
                     this._timer.Start();
                 }
             }
-            catch (Exception ex)
+            catch
             {
-                _ = ex.Message;
+                // nop
             }
         }
         #endregion
@@ -233,14 +233,11 @@ namespace TelroLia.Element
         /// </summary>
         /// <param name="offset"></param>
         /// <param name="milliseconds"></param>
-        internal void ScrollToVerticalOffsetInternal(double offset, double milliseconds = 500f)
+        internal void ScrollToVerticalOffsetInternal(double offset, double milliseconds = 500)
         {
             // VerticalOffset is read-only, so the animation drives CurrentVerticalOffset, whose
             // change callback forwards each frame to ScrollToVerticalOffset.
-            var doubleAnimation = new DoubleAnimation(offset, new Duration(TimeSpan.FromMilliseconds(milliseconds)))
-            {
-                EasingFunction = new PowerEase() { EasingMode = EasingMode.EaseInOut }
-            };
+            var doubleAnimation = new DoubleAnimation(offset, new Duration(TimeSpan.FromMilliseconds(milliseconds)));
             doubleAnimation.EasingFunction = new CubicEase() { EasingMode = EasingMode.EaseOut };
             // Stop releases the animated value on completion. The Completed handler writes the
             // final offset as a local value so the position does not fall back; an animation that
@@ -263,12 +260,9 @@ namespace TelroLia.Element
         /// </summary>
         /// <param name="offset"></param>
         /// <param name="milliseconds"></param>
-        internal void ScrollToHorizontalOffsetInternal(double offset, double milliseconds = 500f)
+        internal void ScrollToHorizontalOffsetInternal(double offset, double milliseconds = 500)
         {
-            var doubleAnimation = new DoubleAnimation(offset, new Duration(TimeSpan.FromMilliseconds(milliseconds)))
-            {
-                EasingFunction = new PowerEase() { EasingMode = EasingMode.EaseInOut }
-            };
+            var doubleAnimation = new DoubleAnimation(offset, new Duration(TimeSpan.FromMilliseconds(milliseconds)));
             doubleAnimation.EasingFunction = new CubicEase() { EasingMode = EasingMode.EaseOut };
             doubleAnimation.FillBehavior = FillBehavior.Stop;
             doubleAnimation.Completed += delegate (object s, EventArgs e1)
@@ -372,6 +366,6 @@ namespace TelroLia.Element
         /// Wheel Delta is divided by this. With 1, one notch (Delta 120) moves 120 units; with 2 it
         /// moves 60. A value of 0 makes the step infinite, so the clamp jumps straight to one end.
         /// </summary>
-        public double ScrollDiv = 1f;
+        public double ScrollDiv = 1;
     }
 }

@@ -8,7 +8,7 @@ namespace TelroLia.Element
         /// </summary>
         internal static object BooleanBox(bool value)
         {
-            return value ? (object)ValueBoxes.TrueBox : ValueBoxes.FalseBox;
+            return value ? ValueBoxes.TrueBox : ValueBoxes.FalseBox;
         }
 
         internal static object TrueBox = true;

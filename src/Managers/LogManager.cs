@@ -36,9 +36,6 @@ namespace TelroLia.Managers {
 
                 using (StreamWriter swOut = File.AppendText(Path.Combine(LogFolderPath, LogFileName))) {
                     swOut.WriteLine(logDetail);
-                    // The using block already disposes the writer; Close here is redundant but
-                    // harmless.
-                    swOut.Close();
                 }
             }
             catch (Exception ex) {
@@ -55,7 +52,7 @@ namespace TelroLia.Managers {
             string strDate = DateTime.Now.ToString("yyyyMMdd");
             // A file name is rebuilt when it lacks the page name or today's date, for example
             // PageName_20240101.log becoming the next day's name.
-            if (LogFileName == string.Empty || !(LogFileName.Contains($"{GlobalVariable.PageName}") && LogFileName.Contains($"{strDate}"))) {
+            if (LogFileName == string.Empty || !(LogFileName.Contains(GlobalVariable.PageName) && LogFileName.Contains(strDate))) {
                 LogFileName = $"{GlobalVariable.PageName}_{strDate}.log";
                 // Delete Timeout Log File
                 DeleteTimeoutLogFile(GlobalVariable.PageName);
