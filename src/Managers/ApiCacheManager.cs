@@ -23,7 +23,7 @@ namespace TelroLia.Managers {
         /// Empty until _Initial succeeds; while empty, no caching happens and every call goes
         /// straight to the web service.
         /// </summary>
-        static string KKK = string.Empty;
+        static string CacheKey = string.Empty;
 
         #region Cache
         static SemaphoreSlim ApiCacheSemaphore = new SemaphoreSlim(1);
@@ -37,10 +37,10 @@ namespace TelroLia.Managers {
         /// day before replies come from the file.
         /// </summary>
         public static async Task<JObject> GetApiJObjectCache(string cacheName, BaseApi api, int maxCallPerDay, bool force = false) {
-            // Runs on every call but only loads the key and index while KKK is still empty.
+            // Runs on every call but only loads the key and index while CacheKey is still empty.
             await _Initial();
 
-            if (string.IsNullOrWhiteSpace(KKK)) {
+            if (string.IsNullOrWhiteSpace(CacheKey)) {
                 LogManager.Log(TAG, "Oops! cache not ready, Just direct per day call");
                 return await ApiUtility.GetJObjectResults(api);
             }
@@ -67,8 +67,8 @@ namespace TelroLia.Managers {
         static async Task _Initial() {
             await ApiCacheSemaphore.WaitAsync();
             try {
-                if (string.IsNullOrWhiteSpace(KKK)) {
-                    KKK = ApiUtility.GetApiSecret(ClassName, Secret).Value;
+                if (string.IsNullOrWhiteSpace(CacheKey)) {
+                    CacheKey = ApiUtility.GetApiSecret(ClassName, Secret).Value;
                     // The Exit handler is attached on the UI thread through the dispatcher, since
                     // this can run from a worker thread.
                     Application.Current.Dispatcher.Invoke(() => {
@@ -76,11 +76,11 @@ namespace TelroLia.Managers {
                     });
                     // The index file name is derived from the class name and the key, so another
                     // key yields another file.
-                    CachedDataIndexFile = Path.Combine(MiscUtils.GetLocalDataPath(), $"{DataCoderUtils.Coder(ClassName, KKK, false)}.bin");
+                    CachedDataIndexFile = Path.Combine(MiscUtils.GetLocalDataPath(), $"{DataCoderUtils.Coder(ClassName, CacheKey, false)}.bin");
                     // If the index file is absent or unreadable, the exception is logged and the
-                    // empty dictionary stays, while KKK is already set, so caching still starts
+                    // empty dictionary stays, while CacheKey is already set, so caching still starts
                     // afresh.
-                    ApiCacheItems = Newtonsoft.Json.Linq.JObject.Parse(DataCoderUtils.Decoder(File.ReadAllText(CachedDataIndexFile), KKK)).ToObject<Dictionary<string, ApiCacheItem>>();
+                    ApiCacheItems = Newtonsoft.Json.Linq.JObject.Parse(DataCoderUtils.Decoder(File.ReadAllText(CachedDataIndexFile), CacheKey)).ToObject<Dictionary<string, ApiCacheItem>>();
                 }
             }
             catch (Exception ex) {
@@ -100,7 +100,7 @@ namespace TelroLia.Managers {
             public ApiCacheItem(string apiName, string cacheName) {
                 ApiName = apiName;
                 CacheName = cacheName;
-                CacheFileName = Path.Combine(CachedDataDir, $"{DataCoderUtils.Coder(cacheName, KKK, false)}.bin");
+                CacheFileName = Path.Combine(CachedDataDir, $"{DataCoderUtils.Coder(cacheName, CacheKey, false)}.bin");
             }
             /// <summary>
             /// Parameterless constructor for Newtonsoft.Json when the index is read back;
@@ -172,7 +172,7 @@ namespace TelroLia.Managers {
                 string content = null;
                 try {
                     if (File.Exists(cacheFileName)) {
-                        content = DataCoderUtils.Decoder(File.ReadAllText(cacheFileName), KKK);
+                        content = DataCoderUtils.Decoder(File.ReadAllText(cacheFileName), CacheKey);
                     }
                     else {
                         throw new Exception("File Not Existed");
@@ -189,7 +189,7 @@ namespace TelroLia.Managers {
                     if (!Directory.Exists(CachedDataDir)) {
                         Directory.CreateDirectory(CachedDataDir);
                     }
-                    var encCacheContent = DataCoderUtils.Coder(System.Text.Encoding.UTF8.GetBytes(content), KKK, true);
+                    var encCacheContent = DataCoderUtils.Coder(System.Text.Encoding.UTF8.GetBytes(content), CacheKey, true);
                     File.WriteAllText(cacheFileName, encCacheContent);
                 }
                 catch (Exception) {
@@ -204,7 +204,7 @@ namespace TelroLia.Managers {
             ApiCacheSemaphore.Wait();
             try {
                 var content = JObject.FromObject(ApiCacheItems).ToString();
-                File.WriteAllText(CachedDataIndexFile, DataCoderUtils.Coder(content, KKK, true));
+                File.WriteAllText(CachedDataIndexFile, DataCoderUtils.Coder(content, CacheKey, true));
             }
             catch (Exception ex) {
                 LogManager.Log(TAG, $"Current_Exit Save cache index has Exception, Message is {ex.Message}, Stack is {ex.StackTrace}");

@@ -47,41 +47,41 @@ namespace TelroLia.Utils
 			return encrypted;
 		}
 
-		static public string Coder(byte[] data ,string p, bool base64=true)
+		static public string Coder(byte[] data ,string key, bool base64=true)
 		{
-			var count = string.Empty;
+			var coded = string.Empty;
 
 			using (AesCryptoServiceProvider aesAlg = new AesCryptoServiceProvider())
 			{
-				aesAlg.Key = new Guid(p).ToByteArray();
+				aesAlg.Key = new Guid(key).ToByteArray();
 				aesAlg.GenerateIV();
 
-				var MachineCodeArray =  EncryptBytesToBytes_Aes(data, aesAlg.Key, aesAlg.IV);
+				var encryptedArray =  EncryptBytesToBytes_Aes(data, aesAlg.Key, aesAlg.IV);
 									
 				if (base64)
 				{
-					count = Convert.ToBase64String(MachineCodeArray, 0, MachineCodeArray.Length);
+					coded = Convert.ToBase64String(encryptedArray, 0, encryptedArray.Length);
 				}
 				else
 				{
-					count = ByteArrayToHexString(MachineCodeArray);
+					coded = ByteArrayToHexString(encryptedArray);
 				}
 				
 			}
 
-			return count;
+			return coded;
 		}
 
-		static public string Coder(string str,string p, bool base64 = true)
+		static public string Coder(string str,string key, bool base64 = true)
 		{
-			var count = string.Empty;
+			var coded = string.Empty;
 
 			if(!string.IsNullOrWhiteSpace(str))
 			{
-				count = Coder(Encoding.UTF8.GetBytes(str), p, base64);
+				coded = Coder(Encoding.UTF8.GetBytes(str), key, base64);
 			}
 			
-			return count;
+			return coded;
 		}
 
 		static private byte[] DecryptBytesFromBytes_Aes(byte[] cipherText, byte[] Key, byte[] IV)
@@ -115,25 +115,25 @@ namespace TelroLia.Utils
 			return plaintext;
 		}
 
-		static public  byte[] DecoderArray(string str , string p)
+		static public  byte[] DecoderArray(string str , string key)
 		{
-			byte[] str2Code = null;
+			byte[] decryptedArray = null;
 			var codeArray = Convert.FromBase64String(str);
 			using (AesCryptoServiceProvider aesAlg = new AesCryptoServiceProvider())
 			{
-				aesAlg.Key = new Guid(p).ToByteArray();
+				aesAlg.Key = new Guid(key).ToByteArray();
 				aesAlg.GenerateIV();
 															
-				 str2Code=DecryptBytesFromBytes_Aes( codeArray, aesAlg.Key, aesAlg.IV);
+				 decryptedArray=DecryptBytesFromBytes_Aes( codeArray, aesAlg.Key, aesAlg.IV);
 				
 			}
 
-			return str2Code;
+			return decryptedArray;
 		}
 
-		static public  string Decoder(string str, string p)
+		static public  string Decoder(string str, string key)
 		{
-			 return Encoding.UTF8.GetString(DecoderArray(str, p));
+			 return Encoding.UTF8.GetString(DecoderArray(str, key));
 		}
 
 	}
