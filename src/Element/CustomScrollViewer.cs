@@ -71,7 +71,7 @@ namespace TelroLia.Element
         {
             // Delay in milliseconds before the timer checks whether the pointer has left the
             // track.
-            double num = 3000.0;
+            double leaveCheckDelay = 3000.0;
             // Recorded before any early return below, so the saved position is always the latest
             // one.
             this._verticalOffset = e.VerticalOffset;
@@ -80,45 +80,45 @@ namespace TelroLia.Element
             try
             {
                 // When both axes change at once, only the vertical scrollbar is animated.
-                bool flag = e.VerticalChange != 0;
-                if (!flag && e.HorizontalChange == 0)
+                bool isVertical = e.VerticalChange != 0;
+                if (!isVertical && e.HorizontalChange == 0)
                 {
                     return;
                 }
-                string name = flag ? "PART_VerticalScrollBar" : "PART_HorizontalScrollBar";
+                string name = isVertical ? "PART_VerticalScrollBar" : "PART_HorizontalScrollBar";
                 // Needs template parts with these names. If a part is missing, this throws a null
                 // reference, and the catch below swallows it.
                 Control control = this.Template.FindName(name, this) as Control;
                 ControlTemplate template = control.Template;
-                Track Track = template.FindName("PART_Track", control) as Track;
-                if (Track == null)
+                Track track = template.FindName("PART_Track", control) as Track;
+                if (track == null)
                 {
                     return;
                 }
                 // These storyboard keys must exist in the scrollbar template's Resources; a
                 // missing key gives null.
-                string key = flag ? "MouseDownStoryBoardVertical" : "MouseDownStoryBoardHorizontal";
-                string key2 = flag ? "MouseLeaveStoryBoardVertical" : "MouseLeaveStoryBoardHorizontal";
-                Storyboard Storyboard = template.Resources[key] as Storyboard;
-                Storyboard StoryboardLeave = template.Resources[key2] as Storyboard;
+                string mouseDownKey = isVertical ? "MouseDownStoryBoardVertical" : "MouseDownStoryBoardHorizontal";
+                string mouseLeaveKey = isVertical ? "MouseLeaveStoryBoardVertical" : "MouseLeaveStoryBoardHorizontal";
+                Storyboard mouseDownStoryboard = template.Resources[mouseDownKey] as Storyboard;
+                Storyboard mouseLeaveStoryboard = template.Resources[mouseLeaveKey] as Storyboard;
                 // The mouse-down storyboard plays only while the pointer is over the track. The
                 // timer later plays the leave storyboard once the pointer has left.
-                if (Track.FindName("thumb") != null && Track.IsMouseOver)
+                if (track.FindName("thumb") != null && track.IsMouseOver)
                 {
-                    Track.BeginStoryboard(Storyboard);
+                    track.BeginStoryboard(mouseDownStoryboard);
                     // The previous handler is replaced, and the timer stops once the leave
                     // storyboard has played.
                     this._timer.Tick -= this._timerTick;
                     this._timerTick = delegate (object s, EventArgs e2)
                     {
-                        if (!Track.IsMouseOver && Track.FindName("thumb") != null)
+                        if (!track.IsMouseOver && track.FindName("thumb") != null)
                         {
-                            Track.BeginStoryboard(StoryboardLeave);
+                            track.BeginStoryboard(mouseLeaveStoryboard);
                             this._timer.Stop();
                         }
                     };
                     this._timer.Tick += this._timerTick;
-                    this._timer.Interval = TimeSpan.FromMilliseconds(num);
+                    this._timer.Interval = TimeSpan.FromMilliseconds(leaveCheckDelay);
                     // Stop then Start restarts the interval, so the 3000 ms countdown runs from
                     // the latest scroll change.
                     this._timer.Stop();
