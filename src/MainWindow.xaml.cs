@@ -370,14 +370,14 @@ namespace TelroLia
         /// "success" or "fail". reason is the enum's integer, except that None is reported as
         /// Others_Error.
         /// </summary>
-        private void WriteHardwareStatusBI(HardwareStatus hardwareSatus, string strDescription)
+        private void WriteHardwareStatusBI(HardwareStatus hardwareStatus, string strDescription)
         {
             try
             {
                 Task.Run(() =>
                 {
-                    string installerCheckResult = hardwareSatus == HardwareStatus.Success ? "success" : "fail";
-                    string reasonValue = hardwareSatus == HardwareStatus.None ? ((int)HardwareStatus.Others_Error).ToString() : ((int)hardwareSatus).ToString();
+                    string installerCheckResult = hardwareStatus == HardwareStatus.Success ? "success" : "fail";
+                    string reasonValue = hardwareStatus == HardwareStatus.None ? ((int)HardwareStatus.Others_Error).ToString() : ((int)hardwareStatus).ToString();
                     string strJsonData = JsonConvert.SerializeObject(new Dictionary<string, string>()
                     {
                         {"installer_check", installerCheckResult},
@@ -403,7 +403,7 @@ namespace TelroLia
         /// Reports the device category as its integer value on a worker task, just before
         /// installing starts.
         /// </summary>
-        private void WriteDeviceCategoryBI(DeviceCategory DeviceCategory)
+        private void WriteDeviceCategoryBI(DeviceCategory deviceCategory)
         {
             try
             {
@@ -411,7 +411,7 @@ namespace TelroLia
                 {
                     string strJsonData = JsonConvert.SerializeObject(new Dictionary<string, string>()
                     {
-                        {"installer_download", ((int)DeviceCategory).ToString()}
+                        {"installer_download", ((int)deviceCategory).ToString()}
                     });
 
                     BIManager.BISendEventNoWaitCombo((BI_SUBJECTS)64006,

@@ -413,11 +413,11 @@ namespace TelroLia.Managers
 
             try
             {
-                System.Management.ManagementObjectSearcher seracher = new System.Management.ManagementObjectSearcher(@"root\CIMV2", "SELECT * FROM Win32_ComputerSystem");
+                System.Management.ManagementObjectSearcher searcher = new System.Management.ManagementObjectSearcher(@"root\CIMV2", "SELECT * FROM Win32_ComputerSystem");
                 // Takes the first instance with a non-null Manufacturer. The result is empty when
                 // there are no instances or the query fails. It can be null when the last instance
                 // has no value.
-                foreach (System.Management.ManagementBaseObject mo in seracher.Get())
+                foreach (System.Management.ManagementBaseObject mo in searcher.Get())
                 {
                     manufacturer = ((string)mo["Manufacturer"]);
                     if (manufacturer is not null)
@@ -443,10 +443,10 @@ namespace TelroLia.Managers
             string productModel = string.Empty;
             try
             {
-                System.Management.ManagementObjectSearcher seracher = new System.Management.ManagementObjectSearcher(@"root\CIMV2", "SELECT * FROM Win32_BaseBoard");
+                System.Management.ManagementObjectSearcher searcher = new System.Management.ManagementObjectSearcher(@"root\CIMV2", "SELECT * FROM Win32_BaseBoard");
                 // Takes the first baseboard with a non-null Product. The empty, null and failure
                 // cases are the same as in GetManufacturer.
-                foreach (System.Management.ManagementBaseObject mo in seracher.Get())
+                foreach (System.Management.ManagementBaseObject mo in searcher.Get())
                 {
                     productModel = ((string)mo["Product"]);
                     if (productModel is not null)

@@ -190,12 +190,12 @@ namespace TelroLia.Pages
 
                     // Example: for "ab#cd" and "#", foundAt is 2, the part before is "ab", and the
                     // part after starts at 3, giving "cd".
-                    string currentposition = completeText.Substring(0, foundAt);
+                    string firstPortion = completeText.Substring(0, foundAt);
                     string lastPortion = completeText.Substring(foundAt + searchText.Length);
 
-                    if (!string.IsNullOrEmpty(currentposition))
+                    if (!string.IsNullOrEmpty(firstPortion))
                     {
-                        tb.Inlines.Add(new Run(currentposition));
+                        tb.Inlines.Add(new Run(firstPortion));
                     }
 
                     // NavigateUri only satisfies the Hyperlink; the page actually opened is chosen

@@ -28,41 +28,41 @@ namespace TelroLia.Utils
 		
 	   public static bool LocationIsThailandForPP(string location)
 		{
-			bool locationIsBrazil = false;
+			bool locationIsThailand = false;
 			if (location == "TH")
 			{
-			   locationIsBrazil = true;
+			   locationIsThailand = true;
 			}
-			return locationIsBrazil;
+			return locationIsThailand;
 		}
 		public static bool LocationIsCNForPP(string location)
 		{
-			bool locationIsBrazil = false;
+			bool locationIsCN = false;
 			if (location == "CN")
 			{
-			   locationIsBrazil = true;
+			   locationIsCN = true;
 			}
-			return locationIsBrazil;
+			return locationIsCN;
 		}
 		
 		public static bool LocationIsKoreaForPP(string location)
 		{
-			bool locationIsBrazil = false;
+			bool locationIsKorea = false;
 			if (location == "KR")
 			{
-			   locationIsBrazil = true;
+			   locationIsKorea = true;
 			}
-			return locationIsBrazil;
+			return locationIsKorea;
 		}
 
 		public static bool LocationIsSouthAfricaForPP(string location)
 		{
-			bool locationIsBrazil = false;
+			bool locationIsSouthAfrica = false;
 			if (location == "ZA")
 			{
-			   locationIsBrazil = true;
+			   locationIsSouthAfrica = true;
 			}
-			return locationIsBrazil;
+			return locationIsSouthAfrica;
 		}
 
 		public static bool LocationIsBrazilForPP(string location)
