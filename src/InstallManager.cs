@@ -407,11 +407,10 @@ namespace TelroLia
                     UInt32 flags = PACKAGE_INFORMATION_BASIC;
                     var packageFullName = packageFullNameArray[0];
                     UInt32 bufferLength2 = 0;
-                    IntPtr ptr = IntPtr.Zero;
 
                     // A sizing call with no buffer. bufferLength2 receives the number of bytes the
                     // id needs. The second call fills a buffer of that size.
-                    PackageIdFromFullName(packageFullName, flags, ref bufferLength2, ptr); // Get buffer length
+                    PackageIdFromFullName(packageFullName, flags, ref bufferLength2, IntPtr.Zero); // Get buffer length
 
                     if (bufferLength2 > 0)
                     {

@@ -89,12 +89,12 @@ namespace TelroLia.Managers
                                 {
                                     while (_BIDataQueue.Count > 0)
                                     {
-                                        var BIData = _BIDataQueue.Dequeue();
-                                        if (BIData is not null)
+                                        var biData = _BIDataQueue.Dequeue();
+                                        if (biData is not null)
                                         {
                                             // The flags are both true here, so this call sends the
                                             // event and does not queue it again.
-                                            BISendEventNoWaitCombo_Async(BIData.Subject, BIData.Category, BIData.Action, BIData.Page, BIData.Count, BIData.Ecid);
+                                            BISendEventNoWaitCombo_Async(biData.Subject, biData.Category, biData.Action, biData.Page, biData.Count, biData.Ecid);
                                         }
                                         // The async call returns at its first await, so this pause
                                         // is the only spacing between sends. For example, 10
