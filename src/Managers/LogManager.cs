@@ -8,7 +8,8 @@ namespace TelroLia.Managers {
     class LogManager {
         static string TAG = $"{GlobalVariable.TAG}{nameof(LogManager)}";
         /// <summary>
-        /// Each Log call enters it and exits it in finally, so an exception never leaves it held.
+        /// Each Log call enters it before its try and exits it in finally, so an exception never
+        /// leaves it held.
         /// Monitor is re-entrant, so DeleteTimeoutLogFile may log from inside Log.
         /// </summary>
         private static readonly object LogLock = new object();
@@ -18,8 +19,8 @@ namespace TelroLia.Managers {
         public static void Log(string className, string message = "",
     [CallerMemberName] string memberName = "",
     [CallerLineNumber] int sourceLineNumber = 0) {
+            Monitor.Enter(LogLock);
             try {
-                Monitor.Enter(LogLock);
                 // Rechecked on each call so that logging after midnight switches to the new day's
                 // file.
                 LogFileName = GetLogName();
