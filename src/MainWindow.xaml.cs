@@ -812,8 +812,8 @@ namespace TelroLia
                 // first check.
                 if (_installManager.IsPackageInstalled())
                 {
-                    DescriptionTextBlock.Text = GlobalVariable.LanguageMgr.GetString(langKey: "Lan0015_MuseTreeExists");
                     LogManager.Log(TAG, "Application is already installed.");
+                    // CheckStatusChanged shows the already-installed text and the Launch button.
                     CurCheckStatus = CheckStatus.MuseTreeExists;
                 }
                 else
